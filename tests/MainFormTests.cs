@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -17,11 +19,19 @@ namespace MELNORA.Tests
     {
         public readonly string Data = Path.Combine(Path.GetTempPath(), "melnora-test-" + Guid.NewGuid());
         public MainForm Form;
+        /// <summary>Each text that the label took while the form was visible.</summary>
+        public readonly List<string> Shown = new List<string>();
+        private Thread thread;
 
         public RunningForm()
         {
-            Directory.CreateDirectory(Data);
+            Directory.CreateDirectory(Path.Combine(Data, "updates"));
             Environment.SetEnvironmentVariable("MELNORA_DATA", Data);
+            Environment.SetEnvironmentVariable("MELNORA_UPDATES", Path.Combine(Data, "updates"));
+            Environment.SetEnvironmentVariable("MELNORA_PROXY", "http://localhost:3128");
+            // The browser's download: a script that records its arguments in browser.log.
+            Environment.SetEnvironmentVariable("MELNORA_CHROMIUM", Path.Combine(Data, "download"));
+            File.WriteAllText(Path.Combine(Data, "download"), "#!/bin/sh\necho \"$*\" >> \"$(dirname \"$0\")/browser.log\"\n");
             var dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs")))
             {
@@ -32,9 +42,11 @@ namespace MELNORA.Tests
 
         public RunningForm Start()
         {
-            var thread = new Thread(() =>
+            thread = new Thread(() =>
             {
                 Form = new MainForm();
+                var label = Get<Label>("label");
+                label.TextChanged += (s, e) => { if (Form.Visible) Shown.Add(label.Text); };
                 Application.Run(Form);
             });
             thread.SetApartmentState(ApartmentState.STA);
@@ -54,6 +66,18 @@ namespace MELNORA.Tests
             }
         }
 
+        /// <summary>Waits up to 20 s for Application.Run to return.</summary>
+        public bool Ended()
+        {
+            return thread.Join(20000);
+        }
+
+        public string Read(string name)
+        {
+            var path = Path.Combine(Data, name);
+            return File.Exists(path) ? File.ReadAllText(path) : null;
+        }
+
         public T Get<T>(string field)
         {
             return (T)typeof(MainForm).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
@@ -69,9 +93,16 @@ namespace MELNORA.Tests
             Form.Invoke((MethodInvoker)(() => Get<ToolStripItem>(item).PerformClick()));
         }
 
+        /// <summary>Waits until the start chain has downloaded the browser and hidden the form.</summary>
+        public RunningForm WithBrowser()
+        {
+            Until(() => Shown.Contains("Download Chromium ...") && !Form.Visible);
+            return this;
+        }
+
         public void Dispose()
         {
-            if (Form != null && !Form.IsDisposed)
+            if (thread.IsAlive)
             {
                 Form.Invoke((MethodInvoker)(() => Form.Close()));
             }
@@ -83,9 +114,12 @@ namespace MELNORA.Tests
         [Fact]
         public void StartHidesFormFillsMenuAndSendsRegistryId()
         {
-            using (var run = new RunningForm().Start())
+            using (var run = new RunningForm())
             {
-                run.Until(() => File.Exists(Path.Combine(run.Data, "id")));
+                // The browser is there already, so nothing shows the form after it hides.
+                File.Copy(Path.Combine(run.Data, "download"), Path.Combine(run.Data, "chromium"));
+                Process.Start("chmod", "+x " + Path.Combine(run.Data, "chromium")).WaitForExit();
+                run.Start().Until(() => run.Read("id") != null);
                 Assert.False((bool)run.Form.Invoke((Func<bool>)(() => run.Form.Visible)));
                 Assert.Equal("Status: Idle", run.Text("vpnStatusToolStripMenuItem"));
                 Assert.Equal("Start VPN Tunnel", run.Text("menuVpn"));
@@ -94,7 +128,91 @@ namespace MELNORA.Tests
                 Assert.Equal("More ..", run.Text("menuMore"));
                 Assert.Equal("Quit MELNORA Proxy", run.Text("menuQuit"));
                 var id = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\https://github.com/melnora", "uuid", null);
-                Assert.Equal("melnora+windows-" + id, File.ReadAllText(Path.Combine(run.Data, "id")).Trim());
+                Assert.Equal("melnora+windows-" + id + "\n", run.Read("id"));
+            }
+        }
+
+        [Fact]
+        public void NewerBuildIsDownloadedAndInstalled()
+        {
+            using (var run = new RunningForm())
+            {
+                File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "29");
+                File.WriteAllBytes(Path.Combine(run.Data, "updates", "MELNORA.msi"), Guid.NewGuid().ToByteArray());
+                run.Start().Until(() => run.Read("msiexec.log") != null);
+                Assert.Contains("Upgrade MELNORA", run.Shown);
+                Assert.Equal(100, (int)run.Form.Invoke((Func<int>)(() => run.Get<ProgressBar>("progressBar").Value)));
+                // The quotes around the path are the command line's: msiexec gets the path as one argument.
+                Assert.Equal("/i " + Path.Combine(run.Data, "MELNORA.msi") + "\n", run.Read("msiexec.log"));
+                Assert.Equal(run.Read("updates/MELNORA.msi"), run.Read("MELNORA.msi"));
+            }
+        }
+
+        [Fact]
+        public void SameBuildGoesOnToDownloadTheBrowser()
+        {
+            using (var run = new RunningForm())
+            {
+                File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "28");
+                run.Start().WithBrowser();
+                Assert.Equal(run.Read("download"), run.Read("chromium"));
+                Assert.Null(run.Read("msiexec.log"));
+            }
+        }
+
+        [Fact]
+        public void VpnStartsOpensBrowserAndStops()
+        {
+            using (var run = new RunningForm().Start().WithBrowser())
+            {
+                run.Click("menuVpn");
+                run.Until(() => run.Text("vpnStatusToolStripMenuItem") == "Status: Connected" && run.Read("browser.log") != null);
+                Assert.Equal("Stop VPN Tunnel", run.Text("menuVpn"));
+                Assert.Equal("\n", run.Read("browser.log"));
+                run.Click("menuVpn");
+                run.Until(() => run.Text("vpnStatusToolStripMenuItem") == "Status: Idle");
+                Assert.Equal("Start VPN Tunnel", run.Text("menuVpn"));
+                Assert.False(Directory.Exists(Path.Combine(run.Data, "vpn")));
+            }
+        }
+
+        [Fact]
+        public void VpnStartEndsAtOnceWhenTunnelIsAlreadyMarked()
+        {
+            using (var run = new RunningForm().Start())
+            {
+                Directory.CreateDirectory(Path.Combine(run.Data, "vpn"));
+                // Blanked here so that the helper's "hideme: end" shows in the menu.
+                run.Form.Invoke((MethodInvoker)(() => run.Get<ToolStripItem>("menuVpn").Text = ""));
+                run.Click("menuVpn");
+                run.Until(() => run.Text("menuVpn") == "Start VPN Tunnel");
+                Assert.Equal("Status: Idle", run.Text("vpnStatusToolStripMenuItem"));
+                Assert.False(run.Get<bool>("vpnStarted"));
+            }
+        }
+
+        [Fact]
+        public void BrowserStartsWithAndWithoutProxy()
+        {
+            using (var run = new RunningForm().Start().WithBrowser())
+            {
+                run.Click("menuChromium");
+                run.Until(() => run.Read("browser.log") == "\n");
+                run.Click("menuChromiumProxy");
+                run.Until(() => run.Read("browser.log") == "\n--proxy-server=http://localhost:3128\n");
+            }
+        }
+
+        [Fact]
+        public void QuitStopsTheVpnFirst()
+        {
+            using (var run = new RunningForm().Start())
+            {
+                run.Click("menuVpn");
+                run.Until(() => run.Text("vpnStatusToolStripMenuItem") == "Status: Connected");
+                run.Click("menuQuit");
+                Assert.True(run.Ended());
+                Assert.False(Directory.Exists(Path.Combine(run.Data, "vpn")));
             }
         }
     }
