@@ -185,18 +185,18 @@ namespace MELNORA
                             }
                             else if (line.StartsWith("file:"))
                             {
-                                var lineParts = line.Split(new Char[] { ' ' });
-                                // Only the second space-separated token is taken as the path.
+                                var lineParts = line.Split(new Char[] { ' ' }, 2);
+                                // All that follows the first space is the path, spaces included.
                                 installerPath = lineParts[1];
                             }
                             else if (line.StartsWith("progress:"))
                             {
                                 var lineParts = line.Split(new Char[] { ' ' });
-                                // Progress is a fraction from 0 to 1. For example, "progress:
-                                // 0.4567" gives a bar value of 45 and the label "45.7%". A value
-                                // over 1 makes the bar throw, and the exception ends this loop
-                                // through the catch below.
-                                var progress = Convert.ToDouble(lineParts[1]);
+                                // Progress is a fraction from 0 to 1, written with a dot in any
+                                // locale. For example, "progress: 0.4567" gives a bar value of 45
+                                // and the label "45.7%". A value over 1 makes the bar throw, and
+                                // the exception ends this loop through the catch below.
+                                var progress = Convert.ToDouble(lineParts[1], System.Globalization.CultureInfo.InvariantCulture);
                                 progressBar.Value = (int)(progress * 100.0);
                                 labelPercent.Text = (Math.Round(progress * 100.0, 1)) + "%";
                             }
@@ -304,7 +304,7 @@ namespace MELNORA
                             if (line.StartsWith("progress:"))
                             {
                                 var lineParts = line.Split(new Char[] { ' ' });
-                                var progress = Convert.ToDouble(lineParts[1]);
+                                var progress = Convert.ToDouble(lineParts[1], System.Globalization.CultureInfo.InvariantCulture);
                                 progressBar.Value = (int)(progress * 100.0);
                                 labelPercent.Text = (Math.Round(progress * 100.0, 1)) + "%";
                             }

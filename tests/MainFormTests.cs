@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -17,14 +18,17 @@ namespace MELNORA.Tests
     /// </summary>
     public sealed class RunningForm : IDisposable
     {
-        public readonly string Data = Path.Combine(Path.GetTempPath(), "melnora-test-" + Guid.NewGuid());
+        public readonly string Data;
+        /// <summary>The culture of the form's thread.</summary>
+        public CultureInfo Culture = CultureInfo.CurrentCulture;
         public MainForm Form;
         /// <summary>Each text that the label took while the form was visible.</summary>
         public readonly List<string> Shown = new List<string>();
         private Thread thread;
 
-        public RunningForm()
+        public RunningForm(string folder = "melnora-test-")
         {
+            Data = Path.Combine(Path.GetTempPath(), folder + Guid.NewGuid());
             Directory.CreateDirectory(Path.Combine(Data, "updates"));
             Environment.SetEnvironmentVariable("MELNORA_DATA", Data);
             Environment.SetEnvironmentVariable("MELNORA_UPDATES", Path.Combine(Data, "updates"));
@@ -44,6 +48,7 @@ namespace MELNORA.Tests
         {
             thread = new Thread(() =>
             {
+                Thread.CurrentThread.CurrentCulture = Culture;
                 Form = new MainForm();
                 var label = Get<Label>("label");
                 label.TextChanged += (s, e) => { if (Form.Visible) Shown.Add(label.Text); };
@@ -132,10 +137,13 @@ namespace MELNORA.Tests
             }
         }
 
-        [Fact]
-        public void NewerBuildIsDownloadedAndInstalled()
+        [Theory]
+        [InlineData("en-US", "melnora-test-")]
+        // A comma-decimal locale, and an installer path with a space in it.
+        [InlineData("de-DE", "melnora test-")]
+        public void NewerBuildIsDownloadedAndInstalled(string culture, string folder)
         {
-            using (var run = new RunningForm())
+            using (var run = new RunningForm(folder) { Culture = new CultureInfo(culture) })
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "29");
                 File.WriteAllBytes(Path.Combine(run.Data, "updates", "MELNORA.msi"), Guid.NewGuid().ToByteArray());
@@ -148,10 +156,12 @@ namespace MELNORA.Tests
             }
         }
 
-        [Fact]
-        public void SameBuildGoesOnToDownloadTheBrowser()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")]
+        public void SameBuildGoesOnToDownloadTheBrowser(string culture)
         {
-            using (var run = new RunningForm())
+            using (var run = new RunningForm { Culture = new CultureInfo(culture) })
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "28");
                 run.Start().WithBrowser();
