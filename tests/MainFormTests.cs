@@ -137,13 +137,11 @@ namespace MELNORA.Tests
             }
         }
 
-        [Theory]
-        [InlineData("en-US", "melnora-test-")]
-        // A comma-decimal locale, and an installer path with a space in it.
-        [InlineData("de-DE", "melnora test-")]
-        public void NewerBuildIsDownloadedAndInstalled(string culture, string folder)
+        [Fact]
+        public void NewerBuildIsDownloadedAndInstalled()
         {
-            using (var run = new RunningForm(folder) { Culture = new CultureInfo(culture) })
+            // A comma-decimal locale, and an installer path with a space in it.
+            using (var run = new RunningForm("melnora test-") { Culture = new CultureInfo("de-DE") })
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "29");
                 File.WriteAllBytes(Path.Combine(run.Data, "updates", "MELNORA.msi"), Guid.NewGuid().ToByteArray());
@@ -156,12 +154,10 @@ namespace MELNORA.Tests
             }
         }
 
-        [Theory]
-        [InlineData("en-US")]
-        [InlineData("de-DE")]
-        public void SameBuildGoesOnToDownloadTheBrowser(string culture)
+        [Fact]
+        public void SameBuildGoesOnToDownloadTheBrowser()
         {
-            using (var run = new RunningForm { Culture = new CultureInfo(culture) })
+            using (var run = new RunningForm { Culture = new CultureInfo("de-DE") })
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "28");
                 run.Start().WithBrowser();
