@@ -562,7 +562,7 @@ namespace MELNORA
             }
         }
 
-        private void emailHijjqqkkicuToolStripMenuItem_Click(object sender, EventArgs e)
+        private void emailHiMelnoraToolStripMenuItem_Click(object sender, EventArgs e)
         {
             System.Diagnostics.Process.Start("mailto:"+"hi@melnora"+".example");
         }
