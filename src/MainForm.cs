@@ -56,7 +56,6 @@ namespace MELNORA
         /// </summary>
         private void MainForm_Shown(object sender, EventArgs e)
         {
-            var path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
             Hide();
 
             // update
