@@ -215,11 +215,11 @@ namespace MELNORA
                     }
                     else
                     {
-                        var updateThread = new Thread(() =>
+                        var chromiumThread = new Thread(() =>
                         {
                             this.chromiumHave();
                         });
-                        updateThread.Start();
+                        chromiumThread.Start();
                     }
                 }
             }
@@ -257,11 +257,11 @@ namespace MELNORA
 
                     if (!this.haveChromium)
                     {
-                        var updateThread = new Thread(() =>
+                        var chromiumThread = new Thread(() =>
                         {
                             this.chromiumGet();
                         });
-                        updateThread.Start();
+                        chromiumThread.Start();
                     }
                 }
             }
@@ -545,19 +545,19 @@ namespace MELNORA
             if (!vpnStarted)
             {
                 vpnStartFailed = 0;
-                var updateThread = new Thread(() =>
+                var tunThread = new Thread(() =>
                 {
                     this.startTun();
                 });
-                updateThread.Start();
+                tunThread.Start();
             }
             else
             {
-                var updateThread = new Thread(() =>
+                var tunThread = new Thread(() =>
                 {
                     this.stopTun();
                 });
-                updateThread.Start();
+                tunThread.Start();
             }
         }
 
