@@ -435,15 +435,15 @@ namespace MELNORA
             int gb = 1024 * 1024 * 1024;
             if (value >= gb)
             {
-                return Math.Round(((double)value) / ((double)gb), 1) + " GB";
+                return Math.Round((double)value / gb, 1) + " GB";
             }
             else if (value >= mb)
             {
-                return Math.Round(((double)value) / ((double)mb), 1) + " MB";
+                return Math.Round((double)value / mb, 1) + " MB";
             }
             else if (value >= kb)
             {
-                return Math.Round(((double)value) / ((double)kb), 0) + " KB";
+                return Math.Round((double)value / kb, 0) + " KB";
             }
             return "0 KB";
         }
