@@ -495,7 +495,6 @@ namespace MELNORA
                                 vpnStarted = false;
                                 menuVpn.Text = Properties.Resources.vpnStart;
                                 vpnStatusToolStripMenuItem.Text = Properties.Resources.vpnStatusIdle;
-                                vpnStatusToolStripMenuItem.Text = Properties.Resources.vpnStatusIdle;
                             }
                         });
                     }
