@@ -18,17 +18,15 @@ namespace MELNORA.Tests
     /// </summary>
     public sealed class RunningForm : IDisposable
     {
-        public readonly string Data;
-        /// <summary>The culture of the form's thread.</summary>
-        public CultureInfo Culture = CultureInfo.CurrentCulture;
+        /// <summary>A folder with a space in its name.</summary>
+        public readonly string Data = Path.Combine(Path.GetTempPath(), "melnora test-" + Guid.NewGuid());
         public MainForm Form;
         /// <summary>Each text that the label took while the form was visible.</summary>
         public readonly List<string> Shown = new List<string>();
         private Thread thread;
 
-        public RunningForm(string folder = "melnora-test-")
+        public RunningForm()
         {
-            Data = Path.Combine(Path.GetTempPath(), folder + Guid.NewGuid());
             Directory.CreateDirectory(Path.Combine(Data, "updates"));
             Environment.SetEnvironmentVariable("MELNORA_DATA", Data);
             Environment.SetEnvironmentVariable("MELNORA_UPDATES", Path.Combine(Data, "updates"));
@@ -48,7 +46,8 @@ namespace MELNORA.Tests
         {
             thread = new Thread(() =>
             {
-                Thread.CurrentThread.CurrentCulture = Culture;
+                // A locale that writes decimals with a comma.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 Form = new MainForm();
                 var label = Get<Label>("label");
                 label.TextChanged += (s, e) => { if (Form.Visible) Shown.Add(label.Text); };
@@ -123,7 +122,7 @@ namespace MELNORA.Tests
             {
                 // The browser is there already, so nothing shows the form after it hides.
                 File.Copy(Path.Combine(run.Data, "download"), Path.Combine(run.Data, "chromium"));
-                Process.Start("chmod", "+x " + Path.Combine(run.Data, "chromium")).WaitForExit();
+                Process.Start("chmod", "+x \"" + Path.Combine(run.Data, "chromium") + "\"").WaitForExit();
                 run.Start().Until(() => run.Read("id") != null);
                 Assert.False((bool)run.Form.Invoke((Func<bool>)(() => run.Form.Visible)));
                 Assert.Equal("Status: Idle", run.Text("vpnStatusToolStripMenuItem"));
@@ -140,8 +139,7 @@ namespace MELNORA.Tests
         [Fact]
         public void NewerBuildIsDownloadedAndInstalled()
         {
-            // A comma-decimal locale, and an installer path with a space in it.
-            using (var run = new RunningForm("melnora test-") { Culture = new CultureInfo("de-DE") })
+            using (var run = new RunningForm())
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "29");
                 File.WriteAllBytes(Path.Combine(run.Data, "updates", "MELNORA.msi"), Guid.NewGuid().ToByteArray());
@@ -157,7 +155,7 @@ namespace MELNORA.Tests
         [Fact]
         public void SameBuildGoesOnToDownloadTheBrowser()
         {
-            using (var run = new RunningForm { Culture = new CultureInfo("de-DE") })
+            using (var run = new RunningForm())
             {
                 File.WriteAllText(Path.Combine(run.Data, "updates", "build"), "28");
                 run.Start().WithBrowser();
